@@ -4,23 +4,15 @@ using System;
 
 namespace EvmeTo.Repository.Mongo.Entities
 {
-    public class Payment
+    public partial class Payment
     {
-        [BsonId]
-        public ObjectId Id { get; set; }
-        public PaymentType PaymentType { get; set; }
         public string PaymentMode { get; set; }
         public DateTime InitiatedDateTime { get; set; }
         public DateTime? CompletedDateTime { get; set; }
-        public PaymentStatus PaymentStatus { get; set; }
         public decimal TotalAmount { get; set; }
         public decimal SyvarexCommission { get; set; }
         public decimal PickerCommission { get; set; }
-        public string PaymentReferenceId { get; set; }
-        public int BagId { get; set; }
-        public string OrderId { get; set; }
         public int CreatedBy { get; set; }
-        public DateTime CreatedAt { get; set; }
         public int? ModifiedBy { get; set; }
         public DateTime? ModifiedAt { get; set; }
         public bool Active { get; set; } = true;

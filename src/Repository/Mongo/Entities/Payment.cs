@@ -7,7 +7,7 @@ namespace EvmeTo.Repository.Mongo.Entities
     /// Stored document for one payment; CreatedAt and UpdatedAt are set by the repository on insert
     /// and update.
     /// </summary>
-    public class Payment
+    public partial class Payment
     {
         /// <summary>
         /// Held as a string in code but stored as an ObjectId, so it must be a valid ObjectId
