@@ -30,15 +30,22 @@ namespace EvmeTo.Middleware
             
             context.Response.Body = resBodyMemStream;
 
-            await _next(context);
+            // The original stream is put back even when _next throws, so ExceptionMiddleware can
+            // write its error to it.
+            try
+            {
+                await _next(context);
             
-            string response = await FormatResponse(context.Response);
+                string response = await FormatResponse(context.Response);
 
-            Logger.LogInfo("Response - " + response);
+                Logger.LogInfo("Response - " + response);
 
-            // The original stream is never restored to Response.Body. If _next throws, this copy
-            // is skipped and the buffered body is not sent.
-            await resBodyMemStream.CopyToAsync(originalBodyStream);
+                await resBodyMemStream.CopyToAsync(originalBodyStream);
+            }
+            finally
+            {
+                context.Response.Body = originalBodyStream;
+            }
         }
 
         /// <summary>
