@@ -203,6 +203,7 @@ namespace EvmeTo.Controllers
                 throw new CustomException(400, "Payment status is required", "PAYMENT_STATUS_REQUIRED");
             }
 
+            payment.OrderId = orderId;
             var updateResponse = await _paymentService.UpdatePaymentStatus(payment);
 
             return Ok(updateResponse);

@@ -115,8 +115,8 @@ namespace EvmeTo.Services
         }
 
         /// <summary>
-        /// Despite the name, this never changes a status. It returns the first payment already
-        /// stored for the order, or inserts the model when the order has none.
+        /// Sets the status and reference id of the payment stored for the order, or inserts the
+        /// model when the order has none.
         /// </summary>
         public async Task<PaymentModel> UpdatePaymentStatus(PaymentModel paymentModel)
         {
@@ -130,7 +130,7 @@ namespace EvmeTo.Services
             }
             else
             {
-                payment = paymentList.FirstOrDefault();
+                payment = await _paymentRepository.UpdatePaymentStatus(GetPaymentEntity(paymentModel));
             }
 
             if (payment != null && !string.IsNullOrWhiteSpace(payment.Id))
