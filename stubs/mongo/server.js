@@ -50,7 +50,7 @@ function run(command) {
       const docs = collection(db, command.findAndModify);
       const doc = docs.find(matches(command.query));
       if (!doc) return { lastErrorObject: { n: 0, updatedExisting: false }, value: null, ok: 1 };
-      const before = structuredClone(doc);
+      const before = BSON.deserialize(BSON.serialize(doc));
       update(doc, command.update);
       return { lastErrorObject: { n: 1, updatedExisting: true }, value: command.new ? doc : before, ok: 1 };
     }
