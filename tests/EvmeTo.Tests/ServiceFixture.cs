@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Sockets;
@@ -33,9 +34,9 @@ namespace EvmeTo.Tests
             _mongo = Start("node", "stubs/mongo/server.js", root);
             WaitFor(() => { using var client = new TcpClient("127.0.0.1", 27017); return true; });
 
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
             var configuration = typeof(ServiceFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>().Configuration;
