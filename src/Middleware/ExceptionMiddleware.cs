@@ -63,6 +63,13 @@ namespace EvmeTo.Middleware
             // The new Guid in Id lets a caller's report be matched to this console line.
             var errRespStr = JsonConvert.SerializeObject(errResp);
             Console.WriteLine(errRespStr);
+            // The console line keeps the exception's own message; the caller gets it only when a
+            // status code was supplied.
+            if (errStatusCode <= 0)
+            {
+                errResp.Detail = errorDesc;
+                errRespStr = JsonConvert.SerializeObject(errResp);
+            }
             context.Response.ContentType = "application/json";
             // Setting the status fails if the response has already started, for example after part
             // of the body was written.

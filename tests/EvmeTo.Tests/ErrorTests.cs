@@ -38,6 +38,7 @@ namespace EvmeTo.Tests
             Assert.Equal(status, error.GetProperty("StatusCode").GetInt32());
             Assert.Equal(shortDesc, error.GetProperty("ShortDesc").GetString());
             Assert.Equal(message, error.GetProperty("ErrorMessage").GetString());
+            Assert.DoesNotContain("Requested value", error.GetProperty("Detail").GetString());
         }
     }
 }
