@@ -25,13 +25,13 @@ namespace EvmeTo
 
             var env = Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT");
 
-            // Both appsettings.json and the per-environment file are required, so a missing
-            // ASPNETCORE_ENVIRONMENT makes the builder look for "appsettings..json" and fail. The
-            // optional file is added last, so its values override the others.
+            // appsettings.json is required, and so is the per-environment file when
+            // ASPNETCORE_ENVIRONMENT names one. The optional file is added last, so its values
+            // override the others.
             _configuration = new ConfigurationBuilder()
                 .SetBasePath(Directory.GetCurrentDirectory())
                 .AddJsonFile("appsettings.json", optional: false, reloadOnChange: false)
-                .AddJsonFile($"appsettings.{env}.json", optional: false, reloadOnChange: false)
+                .AddJsonFile($"appsettings.{env}.json", optional: string.IsNullOrEmpty(env), reloadOnChange: false)
                 .AddJsonFile(@"/etc/payments/configs/application-config.json", optional: true, reloadOnChange: true)
                 .Build();
 

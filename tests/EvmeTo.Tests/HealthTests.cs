@@ -25,6 +25,21 @@ namespace EvmeTo.Tests
         }
 
         [Fact]
+        public async Task Service_starts_without_an_environment_name()
+        {
+            var (service, client) = _service.StartService(("LOG_PATH", Path.Combine(_service.LogPath, "unnamed")));
+            try
+            {
+                Assert.Equal("Healthy", await client.GetStringAsync("api/health"));
+            }
+            finally
+            {
+                client.Dispose();
+                service.Kill(true);
+            }
+        }
+
+        [Fact]
         public async Task Requests_are_logged_to_the_file_under_LOG_PATH()
         {
             await _service.Client.GetAsync("api/health?logged=file");

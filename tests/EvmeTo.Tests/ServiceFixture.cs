@@ -21,6 +21,7 @@ namespace EvmeTo.Tests
     {
         private readonly Process _mongo;
         private readonly Process _service;
+        private readonly string _output;
 
         public HttpClient Client { get; }
         public string LogPath { get; } = Path.Combine(Path.GetTempPath(), "evmeto-tests-" + Guid.NewGuid());
@@ -34,18 +35,26 @@ namespace EvmeTo.Tests
             _mongo = Start("node", "stubs/mongo/server.js", root);
             WaitFor(() => { using var client = new TcpClient("127.0.0.1", 27017); return true; });
 
+            var configuration = typeof(ServiceFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>().Configuration;
+            _output = Path.Combine(root, "src", "bin", configuration, "net10.0");
+            (_service, Client) = StartService(("ASPNETCORE_ENVIRONMENT", "Development"), ("LOG_PATH", LogPath));
+        }
+
+        /// <summary>
+        /// Starts the built service on a free port with the given environment variables, and waits
+        /// until its health check answers.
+        /// </summary>
+        public (Process, HttpClient) StartService(params (string, string)[] environment)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
 
-            var configuration = typeof(ServiceFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>().Configuration;
-            var output = Path.Combine(root, "src", "bin", configuration, "net10.0");
-            _service = Start("dotnet", $"EvmeTo.dll --urls http://127.0.0.1:{port}", output,
-                ("ASPNETCORE_ENVIRONMENT", "Development"), ("LOG_PATH", LogPath));
-
-            Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
-            WaitFor(() => Client.GetAsync("api/health").Result.IsSuccessStatusCode);
+            var service = Start("dotnet", $"EvmeTo.dll --urls http://127.0.0.1:{port}", _output, environment);
+            var client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/") };
+            WaitFor(() => client.GetAsync("api/health").Result.IsSuccessStatusCode);
+            return (service, client);
         }
 
         private static Process Start(string fileName, string arguments, string folder, params (string, string)[] environment)
@@ -56,6 +65,7 @@ namespace EvmeTo.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            info.Environment.Remove("ASPNETCORE_ENVIRONMENT");
             foreach (var (name, value) in environment)
                 info.Environment[name] = value;
             var process = Process.Start(info);
