@@ -80,9 +80,9 @@ namespace EvmeTo.Services
                 paymentDataFromDb = await _paymentRepository.UpdatePaymentDetails(paymentDataFromDb);
             }
 
-            // A record that comes back without an Id counts as a failed write and is reported as a
-            // 500.
-            if (!string.IsNullOrWhiteSpace(paymentDataFromDb.Id))
+            // A record that comes back null or without an Id counts as a failed write and is
+            // reported as a 500.
+            if (paymentDataFromDb != null && !string.IsNullOrWhiteSpace(paymentDataFromDb.Id))
             {
                 return GetPaymentModel(paymentDataFromDb);
             }
