@@ -158,7 +158,7 @@ namespace EvmeTo.Services
                 OrderId = model.OrderId,
                 PaymentDetails = model.PaymentDetails,
                 PaymentStatus = (PaymentStatus)Enum.Parse(typeof(PaymentStatus), model.PaymentStatus, true),
-                PaymentType = string.IsNullOrEmpty(model.PaymentType) ? Repository.Mongo.Entities.PaymentType.Unknown : (Repository.Mongo.Entities.PaymentType)Enum.Parse(typeof(Repository.Mongo.Entities.PaymentType), model.PaymentType, true),
+                PaymentType = string.IsNullOrEmpty(model.PaymentType) ? PaymentType.Unknown : (PaymentType)Enum.Parse(typeof(PaymentType), model.PaymentType, true),
                 PaymentReferenceId = model.PaymentReferenceId,
                 PaymentOrigin = model.PaymentOrigin,
                 TransactionAmount = model.TransactionAmount,
