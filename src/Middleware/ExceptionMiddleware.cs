@@ -26,10 +26,10 @@ namespace EvmeTo.Middleware
             {
                 await _next(context);
             }
-            catch (CustomException genericException)
+            catch (CustomException customException)
             {
-                await HandleExceptionAsync(context, genericException,
-                    genericException.ErrorStatusCode, genericException.ErrorShortDesc);
+                await HandleExceptionAsync(context, customException,
+                    customException.ErrorStatusCode, customException.ErrorShortDesc);
             }
             catch (Exception ex)
             {
